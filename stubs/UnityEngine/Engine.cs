@@ -196,7 +196,7 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key)
         {
-            return keys.Contains(key);
+            return GetKey(key);
         }
     }
 
@@ -245,7 +245,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadSceneAsync(string sceneName)
         {
-            Engine.sceneToLoad = sceneName;
+            LoadScene(sceneName);
         }
     }
 }
