@@ -10,6 +10,10 @@ public class BWEffect : MonoBehaviour
 		material = new Material( Shader.Find("Hidden/BWDiffuse") );
 	}
 
+	void OnDestroy () {
+		DestroyImmediate(material);
+	}
+
 	// Called by camera to apply image effect
 	void OnRenderImage (RenderTexture source, RenderTexture destination)
 	{

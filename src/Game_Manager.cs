@@ -354,6 +354,7 @@ public class Game_Manager : MonoBehaviour
     {
         isHackInProgress = true;
         hacker.hackerAttackLevel = 1;
+        hacker.hackerAttackProgression = 0f;
 
         headerHacking.text = "< ! > HACKING IN PROGRESS < ! >\nPress SPACE to protect your gears";
         defenceFeedBack.fillAmount = 0f;
@@ -453,9 +454,9 @@ public class Game_Manager : MonoBehaviour
             yield return new WaitForSeconds(0.125f);
         }
         headerHacking.text = "DEFAITE : Victoire du Hacker";
+        // Stops the timer and CheckHacker during the defeat screen.
+        CancelInvoke();
         StartCoroutine(DefaiteHacker());
-        // The flag clears even on defeat, so CheckHacker may start a new attack while the defeat
-        // screen shows.
         isHackInProgress = false;
         yield return null;
     }
@@ -472,6 +473,7 @@ public class Game_Manager : MonoBehaviour
         {
             Destroy(liane);
         }
+        lianes.Clear();
         glitchEffect.colorDrift = 0f;
         glitchEffect.scanLineJitter = 0f;
         

@@ -128,6 +128,14 @@ public class GameTests
         Assert.Equal((0f, 0f), (glitch.colorDrift, glitch.scanLineJitter));
         Assert.Equal((1f, 0f), (music[1].volume, music[2].volume));
         Assert.Equal(35, Private<int>(game, "difficulteeHack"));
+        for (int i = 0; i < 5; i++)
+        {
+            Feed(Eggs()[0]);
+        }
+        Until(() => game.isHackInProgress);
+        float attack = Time.time;
+        Until(() => Gears()[0].isHacked);
+        Assert.InRange(Time.time - attack, 10f, 11f);
         Run(60f);
         Assert.Equal(1f, game.spawnFrequency);
     }

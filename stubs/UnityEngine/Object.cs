@@ -37,6 +37,11 @@ namespace UnityEngine
             Engine.doomed.Add(((GameObject)obj, Time.time + t));
         }
 
+        // For assets such as a Material, which hold nothing here to free.
+        public static void DestroyImmediate(Object obj)
+        {
+        }
+
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             return Engine.objects.SelectMany(o => o.components).OfType<T>().ToArray();
