@@ -91,6 +91,8 @@ public class Game_Manager : MonoBehaviour
 
         // These events are static. Each scene change unsubscribes first, so handlers do not
         // outlive this manager.
+        // Eggs of the scene before were not counted out, as it unsubscribed before unloading.
+        Oeuf_Behaviour.nbEggOnScene = 0;
         Oeuf_Behaviour.OnEggValidation += EggValide;
         Oeuf_Behaviour.OnEggDestruction += EggDestroyed;
     

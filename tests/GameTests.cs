@@ -23,7 +23,6 @@ public class GameTests
         Scenes.Register();
         SceneManager.LoadScene(scene);
         Engine.Frame(0f);
-        Oeuf_Behaviour.nbEggOnScene = 0;
         return Object.FindObjectsOfType<Game_Manager>()[0];
     }
 
@@ -138,6 +137,9 @@ public class GameTests
         Assert.InRange(Time.time - attack, 10f, 11f);
         Run(60f);
         Assert.Equal(1f, game.spawnFrequency);
+        Load("MainGameplay");
+        Engine.Frame(0f);
+        Assert.Equal(0, Oeuf_Behaviour.nbEggOnScene);
     }
 
     [Fact]
