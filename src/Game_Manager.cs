@@ -89,10 +89,10 @@ public class Game_Manager : MonoBehaviour
 
         glitchEffect = Camera.main.gameObject.GetComponent<Kino.AnalogGlitch>();
 
-        // These events are static. Each scene change unsubscribes first, so handlers do not
-        // outlive this manager.
         // Eggs of the scene before were not counted out, as it unsubscribed before unloading.
         Oeuf_Behaviour.nbEggOnScene = 0;
+        // These events are static. Each scene change unsubscribes first, so handlers do not
+        // outlive this manager.
         Oeuf_Behaviour.OnEggValidation += EggValide;
         Oeuf_Behaviour.OnEggDestruction += EggDestroyed;
     
