@@ -396,7 +396,7 @@ public class Game_Manager : MonoBehaviour
             {
                 // Fill shows presses over the target, capped at 1. For example, 10 of 20 gives
                 // 0.5.
-                defenceFeedBack.fillAmount = Mathf.Min((((float)defenceEnCours)/(float)_difficulteDefense), 1f);
+                defenceFeedBack.fillAmount = Mathf.Min((float)defenceEnCours / _difficulteDefense, 1f);
                 if (hacker.hackerAttackProgression < 1f)
                 {
                     hacker.hackerAttackProgression += 0.0125f;
