@@ -338,16 +338,16 @@ public class Game_Manager : MonoBehaviour
 
     void SetLine()
     {
-        List<Vector3> newPostions = new List<Vector3>();
+        List<Vector3> newPositions = new List<Vector3>();
         // This also fills engrenages, which HackerAttack indexes, so SetLine must run before any
         // attack starts.
         engrenages = FindObjectsOfType<Engrenage_Controller>();
         foreach (Engrenage_Controller engrenage in engrenages)
         {
-            newPostions.Add(engrenage.transform.position);
+            newPositions.Add(engrenage.transform.position);
         }
-        line.positionCount = newPostions.Count;
-        line.SetPositions(newPostions.ToArray());
+        line.positionCount = newPositions.Count;
+        line.SetPositions(newPositions.ToArray());
     }
 
 
